@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Media;
 
 namespace Helpers
@@ -19,25 +18,33 @@ namespace Helpers
 		public static byte[] GetColorByteArrayInCustomRamp(int rampIndex, GradientStopCollection gradient)
 		{
 			double offset = (double)rampIndex / (MaxColor - 1);
-			GradientStop[] stops = gradient.OrderBy(stop => stop.Offset).ToArray();
-			Color color = stops[stops.Length - 1].Color;
-			if (offset <= stops[0].Offset)
+			// The stops nearest the offset on either side, in whatever order the gradient holds them.
+			GradientStop below = null;
+			GradientStop above = null;
+			foreach (GradientStop stop in gradient)
 			{
-				color = stops[0].Color;
+				if ((stop.Offset <= offset) && ((null == below) || (stop.Offset > below.Offset)))
+				{
+					below = stop;
+				}
+				if ((stop.Offset >= offset) && ((null == above) || (stop.Offset < above.Offset)))
+				{
+					above = stop;
+				}
+			}
+			Color color;
+			if (null == below)
+			{
+				color = above.Color;
+			}
+			else if ((null == above) || (above.Offset == below.Offset))
+			{
+				color = below.Color;
 			}
 			else
 			{
-				for (int i = 1; i < stops.Length; i++)
-				{
-					if (offset <= stops[i].Offset)
-					{
-						double share = (offset - stops[i - 1].Offset) / (stops[i].Offset - stops[i - 1].Offset);
-						Color from = stops[i - 1].Color;
-						Color to = stops[i].Color;
-						color = Color.FromArgb(Blend(from.A, to.A, share), Blend(from.R, to.R, share), Blend(from.G, to.G, share), Blend(from.B, to.B, share));
-						break;
-					}
-				}
+				double share = (offset - below.Offset) / (above.Offset - below.Offset);
+				color = Color.FromArgb(Blend(below.Color.A, above.Color.A, share), Blend(below.Color.R, above.Color.R, share), Blend(below.Color.G, above.Color.G, share), Blend(below.Color.B, above.Color.B, share));
 			}
 			return new byte[] { color.B, color.G, color.R, color.A };
 		}
