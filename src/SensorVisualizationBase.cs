@@ -238,14 +238,14 @@ namespace MeasuringComponents
 
 				// Render commonly known white masspoint trace line
 				StreamGeometry streamGeometry = new StreamGeometry();
-				var xTraceFigureStart = new System.Windows.Point(lstMasspointHistory[0].X, lstMasspointHistory[0].Y);
+				var xTraceFigureStart = ConvertPixelCoordinate(new System.Windows.Point(lstMasspointHistory[0].X, lstMasspointHistory[0].Y), targetSize, massPointSourceSize);
 				var xPointCollection = new PointCollection();
 				using (var geometryContext = streamGeometry.Open())
 				{
 					geometryContext.BeginFigure(xTraceFigureStart, true, false);
 					for (int i = 1; i < lstMasspointHistory.Count; i++)
 					{
-						xPointCollection.Add(new System.Windows.Point(lstMasspointHistory[i].X, lstMasspointHistory[i].Y));
+						xPointCollection.Add(ConvertPixelCoordinate(new System.Windows.Point(lstMasspointHistory[i].X, lstMasspointHistory[i].Y), targetSize, massPointSourceSize));
 					}
 					geometryContext.PolyLineTo(xPointCollection, true, true);
 				}
@@ -267,9 +267,9 @@ namespace MeasuringComponents
 						// Without progress, every marker gets half the radius.
 						fltColorPercentage = (1.0f * i) / (lstMasspointHistory.Count);
 					}
-					// Marker centres are scaled from massPointSourceSize to the bitmap's pixel
-					// size through ConvertPixelCoordinate.
-					drawingContext.DrawEllipse(new SolidColorBrush(markerColor), new System.Windows.Media.Pen(new SolidColorBrush(markerColor), 1), ConvertPixelCoordinate(xPointCollection[i], targetSize, massPointSourceSize), maxPointRadius * fltColorPercentage, maxPointRadius * fltColorPercentage);
+					// Marker centres are the trace points, already scaled from massPointSourceSize
+					// to the bitmap's pixel size through ConvertPixelCoordinate.
+					drawingContext.DrawEllipse(new SolidColorBrush(markerColor), new System.Windows.Media.Pen(new SolidColorBrush(markerColor), 1), xPointCollection[i], maxPointRadius * fltColorPercentage, maxPointRadius * fltColorPercentage);
 				}
 			}
 			RenderTargetBitmap bmp = new RenderTargetBitmap(drawOnBitmap.PixelWidth, drawOnBitmap.PixelHeight, drawOnBitmap.DpiX, drawOnBitmap.DpiY, drawOnBitmap.Format);
