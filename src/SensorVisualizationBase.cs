@@ -514,7 +514,7 @@ namespace MeasuringComponents
 			long totalZoneDigitalSensorCellsCount = 0;
 			double currentZoneCellTextureValueSum = 0;
 			// Max starts below any valid reading and min at float.MaxValue. For a zone with no
-			// cells, max is clamped to 0 but min stays float.MaxValue, because it is not negative.
+			// cells, both are set to 0 below.
 			float currentZoneCellTextureValueMax = -1;
 			float currentZoneCellTextureValueMin = float.MaxValue;
 
@@ -559,7 +559,7 @@ namespace MeasuringComponents
 			{
 				currentZoneCellTextureValueMax = 0;
 			}
-			if (currentZoneCellTextureValueMin < 0)
+			if (currentZoneCellTextureValueMin < 0 || totalZoneDigitalSensorCellsCount == 0)
 			{
 				currentZoneCellTextureValueMin = 0;
 			}
