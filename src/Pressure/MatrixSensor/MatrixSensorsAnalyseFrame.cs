@@ -8,8 +8,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Thorsis.AppConstructionKit.AppControls;
-using Poin2D = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F;
-using PointD2f = System.Windows.Point;
+using Point2F = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.Point2F;
 
 namespace MeasuringComponents.Pressure.MatrixSensor {
     public class MatrixSensorsAnalyseFrame : INotifyPropertyChanged {
@@ -201,7 +200,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
         public BitmapSource GetSensorBitmapImageWithMasspointHistory(int sensorIndex, 
                                                                      int visIndex, 
                                                                      ref MatrixVisualizationViewSingleton visView, 
-                                                                     List<Poin2D> lstMasspointHistory, 
+                                                                     List<Point2F> lstMasspointHistory, 
                                                                      System.Windows.Media.Color lineColor, 
                                                                      float lineThickness, 
                                                                      float maxPointRadius, 
@@ -222,7 +221,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
             return null;
         }
         protected BitmapSource GetBitmapImageWithMasspointHistory(BitmapSource drawOnBitmap, 
-                                            List<Poin2D> lstMasspointHistory, 
+                                            List<Point2F> lstMasspointHistory, 
                                             System.Windows.Media.Color lineColor, 
                                             float lineThickness, 
                                             float maxPointRadius, 
@@ -239,7 +238,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
                                                          int sensorIndexRight,
                                                          int visIndexRight, 
                                                          ref MatrixVisualizationViewSingleton visView, 
-                                                         List<Poin2D> lstMasspointLeftAndRight, 
+                                                         List<Point2F> lstMasspointLeftAndRight, 
                                                          System.Windows.Media.Color lineColor, 
                                                          float lineThickness, 
                                                          float maxPointRadius, 
@@ -256,9 +255,9 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
                 return null;
             }
             if (SensorValues != null && SensorValues[sensorIndexLeft] != null && SensorValues[sensorIndexLeft].Length > 0 && SensorValues[sensorIndexRight] != null && SensorValues[sensorIndexRight].Length > 0) {
-                List<Poin2D> lstMasspointHistory = new List<Poin2D>();
+                List<Point2F> lstMasspointHistory = new List<Point2F>();
                 if (lstMasspointLeftAndRight != null && lstMasspointLeftAndRight.Count > 0) {
-                    lstMasspointHistory = new List<Poin2D>(lstMasspointLeftAndRight);
+                    lstMasspointHistory = new List<Point2F>(lstMasspointLeftAndRight);
                     // A point is dropped only when both X and Y are negative. A point with just
                     // one negative coordinate stays in the trail.
                     lstMasspointHistory.RemoveAll(item => item.X < 0 && item.Y < 0); //Remove all invalid points
@@ -363,14 +362,14 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
                     // top. Its points are in pixel coordinates of the combined bitmap.
                     if (lstMasspointHistory.Count > 0) {
                         StreamGeometry streamGeometry = new StreamGeometry();
-                        var startPoint = new PointD2f(lstMasspointHistory[0].X, lstMasspointHistory[0].Y);
+                        var startPoint = new Point(lstMasspointHistory[0].X, lstMasspointHistory[0].Y);
                         PointCollection points = new PointCollection();
                         using (StreamGeometryContext geometryContext = streamGeometry.Open()) {
                             // The figure is marked as filled, but DrawGeometry is given a null
                             // brush, so only the stroke appears.
                             geometryContext.BeginFigure(startPoint, true /* is filled */, false /* is closed */);
                             for (int i = 1; i < lstMasspointHistory.Count; i++) {
-                                points.Add(new PointD2f(lstMasspointHistory[i].X, lstMasspointHistory[i].Y));
+                                points.Add(new Point(lstMasspointHistory[i].X, lstMasspointHistory[i].Y));
                             }
                             // All points after the first are added in one PolyLineTo call. A
                             // single point produces a figure with no segments, so only its marker
