@@ -648,7 +648,7 @@ namespace MeasuringComponents
 					if (m_bDisplayZonesAvgParameter)
 					{
 						// Banker's rounding: an average of 2.5 shows as "~2" and 3.5 as "~4".
-						text += $"~{Math.Round((double)currentZoneCellTextureValueAvg, 0, MidpointRounding.ToEven):0}" + Environment.NewLine;
+						text += $"~{Math.Round(currentZoneCellTextureValueAvg, 0, MidpointRounding.ToEven):0}" + Environment.NewLine;
 					}
 					if (m_bDisplayZonesAreaPercParameter)
 					{
@@ -661,7 +661,7 @@ namespace MeasuringComponents
 					}
 					if (m_bDisplayZonesTotalParameter)
 					{
-						text += $"~{Math.Round((double)currentLoadAreaPressurePerc, 0, MidpointRounding.ToEven):0}";
+						text += $"~{Math.Round(currentLoadAreaPressurePerc, 0, MidpointRounding.ToEven):0}";
 					}
 					// The value lines follow the same flag order as the caption lines built in
 					// RenderZoneImageInternal, so both columns line up row by row.

@@ -40,7 +40,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
             m_MaxNMScale = maxNmScale;
             // The array is stored by reference. Later changes the caller makes to the readings
             // show up in every image and statistic built from this frame.
-            m_SensorValues = sensorValues; ;
+            m_SensorValues = sensorValues;
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
                                             bool bVisualizeHistoricProgress = false) {
             // The target size is taken from the pixel dimensions, not the DPI-dependent size, so
             // trail coordinates map directly to pixels.
-            return imgViewData.GetBitmapImageWithMasspointHistory(drawOnBitmap, new Size((double)drawOnBitmap.PixelWidth, (double)drawOnBitmap.PixelHeight), lstMasspointHistory, lineColor, lineThickness, maxPointRadius, markerColor, bVisualizeHistoricProgress);
+            return imgViewData.GetBitmapImageWithMasspointHistory(drawOnBitmap, new Size(drawOnBitmap.PixelWidth, drawOnBitmap.PixelHeight), lstMasspointHistory, lineColor, lineThickness, maxPointRadius, markerColor, bVisualizeHistoricProgress);
         }
 
         public BitmapSource GetBitmapImageWithCopDiagram(int sensorIndexLeft,
@@ -330,15 +330,15 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
                         if (majorTickWidth > 0) {
                             for (int x = (int)orig.X; x > 0; x -= tickSpacingPixels) {
                                 {
-                                    var plocPix = new System.Windows.Point((int)x, b.Y - halfTick);
-                                    var plocPix2 = new System.Windows.Point((int)x, b.Y + halfTick);
+                                    var plocPix = new System.Windows.Point(x, b.Y - halfTick);
+                                    var plocPix2 = new System.Windows.Point(x, b.Y + halfTick);
                                     ctx.DrawLine(new Pen(penTicks, minorTickWidth), plocPix, plocPix2);
                                 }
                             }
                             for (int x = (int)orig.X; x < widthPix; x += tickSpacingPixels) {
                                 {
-                                    var plocPix = new System.Windows.Point((int)x, b.Y - halfTick);
-                                    var plocPix2 = new System.Windows.Point((int)x, b.Y + halfTick);
+                                    var plocPix = new System.Windows.Point(x, b.Y - halfTick);
+                                    var plocPix2 = new System.Windows.Point(x, b.Y + halfTick);
                                     ctx.DrawLine(new Pen(penTicks, minorTickWidth), plocPix, plocPix2);
                                 }
                             }
