@@ -703,7 +703,7 @@ namespace MeasuringComponents
 				return imageInput;
 			}
 
-			BitmapSource displayImageOld = ImageUtil.BytesToImage(imageInput, (int)XDim, (int)YDim, ImageUtil.DefaultPixelformat, 96, 96, 0, null);
+			BitmapSource displayImageOld = ImageUtil.BytesToImage(imageInput, (int)XDim, (int)YDim, ImageUtil.DefaultPixelformat, ImageUtil.DefaultDPI, ImageUtil.DefaultDPI, 0, null);
 			if (null != displayImageOld)
 			{
 				DrawingVisual drawingVisualDisplayImage = new DrawingVisual();

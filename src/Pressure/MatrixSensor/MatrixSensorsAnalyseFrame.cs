@@ -111,7 +111,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
             // The flag is rendered at 96 DPI, so one pixel equals one device-independent unit and
             // widthFlag and heightFlag are pixel sizes. Fractional sizes are truncated by the int
             // cast.
-            RenderTargetBitmap bmp = new RenderTargetBitmap((int)widthFlag, (int)heightFlag, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap bmp = new RenderTargetBitmap((int)widthFlag, (int)heightFlag, ImageUtil.DefaultDPI, ImageUtil.DefaultDPI, PixelFormats.Pbgra32);
             // The control is laid out by hand to the flag size before rendering. A control that is
             // not shown in a window has no layout of its own, and RenderTargetBitmap captures its
             // current layout.
