@@ -295,15 +295,15 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
                         Size bmpSize = new Size(widthPix, heightPix);
                         double majorWidth = 1, minorWidth = 1, majorTickWidth = 0, minorTickWidth = 10;
                         int tickSpacingPixels = 50;
-                        var penMajor = new SolidColorBrush(System.Windows.Media.Colors.LightGray);
-                        var penMinor = new SolidColorBrush(System.Windows.Media.Colors.LightGray);
-                        var penTicks = new SolidColorBrush(System.Windows.Media.Colors.LightGray);
-                        var a = new System.Windows.Point(0, heightPix / 2);
-                        var b = new System.Windows.Point(widthPix, heightPix / 2);
-                        var m = new System.Windows.Point(widthPix / 2, 0);
-                        var n = new System.Windows.Point(widthPix / 2, heightPix);
+                        var brushMajor = new SolidColorBrush(System.Windows.Media.Colors.LightGray);
+                        var brushMinor = new SolidColorBrush(System.Windows.Media.Colors.LightGray);
+                        var brushTicks = new SolidColorBrush(System.Windows.Media.Colors.LightGray);
+                        var xAxisStart = new System.Windows.Point(0, heightPix / 2);
+                        var xAxisEnd = new System.Windows.Point(widthPix, heightPix / 2);
+                        var yAxisStart = new System.Windows.Point(widthPix / 2, 0);
+                        var yAxisEnd = new System.Windows.Point(widthPix / 2, heightPix);
                         var halfTick = minorTickWidth / 2;
-                        var orig = new System.Windows.Point(m.X, a.Y);
+                        var orig = new System.Windows.Point(yAxisStart.X, xAxisStart.Y);
                         if (minorWidth > 0) {
                             bool limitedByWidth = true;
                             if (heightPix / 2 < widthPix / 2) {
@@ -319,41 +319,41 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
                                 double actRadius = x * tickSpacingPixels * bmpSize.Width / widthPix;
                                 if (!limitedByWidth)
                                     actRadius = x * tickSpacingPixels * bmpSize.Height / heightPix;
-                                ctx.DrawEllipse(null, new Pen(penMinor, minorWidth), orig, actRadius, actRadius);
+                                ctx.DrawEllipse(null, new Pen(brushMinor, minorWidth), orig, actRadius, actRadius);
 
                             }
                         }
                         if (majorWidth > 0) {
-                            ctx.DrawLine(new Pen(penMajor, majorWidth), a, b);
-                            ctx.DrawLine(new Pen(penMajor, majorWidth), m, n);
+                            ctx.DrawLine(new Pen(brushMajor, majorWidth), xAxisStart, xAxisEnd);
+                            ctx.DrawLine(new Pen(brushMajor, majorWidth), yAxisStart, yAxisEnd);
                         }
                         if (majorTickWidth > 0) {
                             for (int x = (int)orig.X; x > 0; x -= tickSpacingPixels) {
                                 {
-                                    var plocPix = new System.Windows.Point(x, b.Y - halfTick);
-                                    var plocPix2 = new System.Windows.Point(x, b.Y + halfTick);
-                                    ctx.DrawLine(new Pen(penTicks, minorTickWidth), plocPix, plocPix2);
+                                    var tickStart = new System.Windows.Point(x, xAxisEnd.Y - halfTick);
+                                    var tickEnd = new System.Windows.Point(x, xAxisEnd.Y + halfTick);
+                                    ctx.DrawLine(new Pen(brushTicks, minorTickWidth), tickStart, tickEnd);
                                 }
                             }
                             for (int x = (int)orig.X; x < widthPix; x += tickSpacingPixels) {
                                 {
-                                    var plocPix = new System.Windows.Point(x, b.Y - halfTick);
-                                    var plocPix2 = new System.Windows.Point(x, b.Y + halfTick);
-                                    ctx.DrawLine(new Pen(penTicks, minorTickWidth), plocPix, plocPix2);
+                                    var tickStart = new System.Windows.Point(x, xAxisEnd.Y - halfTick);
+                                    var tickEnd = new System.Windows.Point(x, xAxisEnd.Y + halfTick);
+                                    ctx.DrawLine(new Pen(brushTicks, minorTickWidth), tickStart, tickEnd);
                                 }
                             }
                             for (int y = (int)orig.Y; y > 0; y -= tickSpacingPixels) {
                                 {
-                                    var plocPix = new System.Windows.Point(n.X - halfTick, y);
-                                    var plocPix2 = new System.Windows.Point(n.X + halfTick, y);
-                                    ctx.DrawLine(new Pen(penTicks, minorTickWidth), plocPix, plocPix2);
+                                    var tickStart = new System.Windows.Point(yAxisEnd.X - halfTick, y);
+                                    var tickEnd = new System.Windows.Point(yAxisEnd.X + halfTick, y);
+                                    ctx.DrawLine(new Pen(brushTicks, minorTickWidth), tickStart, tickEnd);
                                 }
                             }
                             for (int y = (int)orig.Y; y < heightPix; y += tickSpacingPixels) {
                                 {
-                                    var plocPix = new System.Windows.Point(n.X - halfTick, y);
-                                    var plocPix2 = new System.Windows.Point(n.X + halfTick, y);
-                                    ctx.DrawLine(new Pen(penTicks, minorTickWidth), plocPix, plocPix2);
+                                    var tickStart = new System.Windows.Point(yAxisEnd.X - halfTick, y);
+                                    var tickEnd = new System.Windows.Point(yAxisEnd.X + halfTick, y);
+                                    ctx.DrawLine(new Pen(brushTicks, minorTickWidth), tickStart, tickEnd);
                                 }
                             }
                         }
@@ -387,10 +387,10 @@ namespace MeasuringComponents.Pressure.MatrixSensor {
                         // Markers are drawn from last to first, so the first point's dot ends up
                         // on top where dots overlap.
                         for (int i = points.Count - 1; i >= 0; i--) {
-                            float fillMod = 0.5f;
+                            float radiusFactor = 0.5f;
                             // The dot radius is half of maxPointRadius. For example, 8 gives a dot
                             // of radius 4.
-                            ctx.DrawEllipse(new SolidColorBrush(markerColor), new System.Windows.Media.Pen(new SolidColorBrush(markerColor), 1), points[i], maxPointRadius * fillMod, maxPointRadius * fillMod);
+                            ctx.DrawEllipse(new SolidColorBrush(markerColor), new System.Windows.Media.Pen(new SolidColorBrush(markerColor), 1), points[i], maxPointRadius * radiusFactor, maxPointRadius * radiusFactor);
                         }
                         #endregion
                     }
