@@ -25,7 +25,7 @@ namespace MeasuringComponents
 		{
 			// When no matrix is present, the returned buffer is all zero bytes of the full image
 			// size.
-			byte[] xByteArray = new byte[ImageByteSize];
+			byte[] imageBytes = new byte[ImageByteSize];
 
 			if (null != m_CurrentCompletePixelSensorValueMatrix)
 			{
@@ -40,10 +40,10 @@ namespace MeasuringComponents
 						// Each pixel takes 4 bytes, so the byte offset is the pixel index times 4.
 						var byteIndex = ArrayIndex.From2D(xPixel, yPixel, XDim) * 4;
 						var colorBytes = Helpers.ColorUtil.GetColorByteArrayInCustomRamp(colorRampIndex, ColorGradient);
-						xByteArray[byteIndex] = colorBytes[0];
-						xByteArray[byteIndex + 1] = colorBytes[1];
-						xByteArray[byteIndex + 2] = colorBytes[2];
-						xByteArray[byteIndex + 3] = colorBytes[3];
+						imageBytes[byteIndex] = colorBytes[0];
+						imageBytes[byteIndex + 1] = colorBytes[1];
+						imageBytes[byteIndex + 2] = colorBytes[2];
+						imageBytes[byteIndex + 3] = colorBytes[3];
 					}
 				}
 
@@ -69,7 +69,7 @@ namespace MeasuringComponents
 					}
 				}
 			}
-			return xByteArray;
+			return imageBytes;
 		}
 
 		public float ReturnSensorValueFromPixel(Point2U pixel, float[] arrSensorValues, float minScale, float maxScale)
@@ -238,38 +238,38 @@ namespace MeasuringComponents
 
 				// Render commonly known white masspoint trace line
 				StreamGeometry streamGeometry = new StreamGeometry();
-				var xTraceFigureStart = ConvertPixelCoordinate(new System.Windows.Point(lstMasspointHistory[0].X, lstMasspointHistory[0].Y), targetSize, massPointSourceSize);
-				var xPointCollection = new PointCollection();
+				var traceFigureStart = ConvertPixelCoordinate(new System.Windows.Point(lstMasspointHistory[0].X, lstMasspointHistory[0].Y), targetSize, massPointSourceSize);
+				var tracePoints = new PointCollection();
 				using (var geometryContext = streamGeometry.Open())
 				{
-					geometryContext.BeginFigure(xTraceFigureStart, true, false);
+					geometryContext.BeginFigure(traceFigureStart, true, false);
 					for (int i = 1; i < lstMasspointHistory.Count; i++)
 					{
-						xPointCollection.Add(ConvertPixelCoordinate(new System.Windows.Point(lstMasspointHistory[i].X, lstMasspointHistory[i].Y), targetSize, massPointSourceSize));
+						tracePoints.Add(ConvertPixelCoordinate(new System.Windows.Point(lstMasspointHistory[i].X, lstMasspointHistory[i].Y), targetSize, massPointSourceSize));
 					}
-					geometryContext.PolyLineTo(xPointCollection, true, true);
+					geometryContext.PolyLineTo(tracePoints, true, true);
 				}
 				streamGeometry.Freeze();
 				drawingContext.DrawGeometry(null, new System.Windows.Media.Pen(new SolidColorBrush(lineColor), lineThickness), streamGeometry);
 
 				// Render masspoint marker
-				xPointCollection.Insert(0, xTraceFigureStart);
+				tracePoints.Insert(0, traceFigureStart);
 				// Markers are drawn from the newest to the oldest, so older markers are painted
 				// over newer ones where they overlap.
-				for (int i = xPointCollection.Count - 1; i >= 0; i--)
+				for (int i = tracePoints.Count - 1; i >= 0; i--)
 				{
-					float fltColorPercentage = 0.5f;
+					float radiusFactor = 0.5f;
 					if (bVisualizeHistoricProgress)
 					{
 						// With history progress turned on, the marker radius grows with the index.
 						// For 5 points the factors are 0, 0.2, 0.4, 0.6 and 0.8, so the first
 						// point has radius 0 and even the last never reaches maxPointRadius.
 						// Without progress, every marker gets half the radius.
-						fltColorPercentage = (1.0f * i) / (lstMasspointHistory.Count);
+						radiusFactor = (1.0f * i) / (lstMasspointHistory.Count);
 					}
 					// Marker centres are the trace points, already scaled from massPointSourceSize
 					// to the bitmap's pixel size through ConvertPixelCoordinate.
-					drawingContext.DrawEllipse(new SolidColorBrush(markerColor), new System.Windows.Media.Pen(new SolidColorBrush(markerColor), 1), xPointCollection[i], maxPointRadius * fltColorPercentage, maxPointRadius * fltColorPercentage);
+					drawingContext.DrawEllipse(new SolidColorBrush(markerColor), new System.Windows.Media.Pen(new SolidColorBrush(markerColor), 1), tracePoints[i], maxPointRadius * radiusFactor, maxPointRadius * radiusFactor);
 				}
 			}
 			RenderTargetBitmap bmp = new RenderTargetBitmap(drawOnBitmap.PixelWidth, drawOnBitmap.PixelHeight, drawOnBitmap.DpiX, drawOnBitmap.DpiY, drawOnBitmap.Format);
@@ -746,8 +746,7 @@ namespace MeasuringComponents
 								finalText += "TTL%:";
 							}
 
-							Point2F textOriginPixel = new Point2F(m_dictZonesTextOrigins[zone.Key].X, m_dictZonesTextOrigins[zone.Key].Y);
-							System.Windows.Point textOriginSensorCoordinate = new System.Windows.Point(textOriginPixel.X, textOriginPixel.Y);
+							System.Windows.Point textOriginSensorCoordinate = new System.Windows.Point(m_dictZonesTextOrigins[zone.Key].X, m_dictZonesTextOrigins[zone.Key].Y);
 							if (-1 != textOriginSensorCoordinate.X || -1 != textOriginSensorCoordinate.Y)
 							{
 								double sizeSourceImageFactor = 1;
@@ -767,41 +766,41 @@ namespace MeasuringComponents
 								SolidColorBrush brushForeground = new SolidColorBrush(Properties.Settings.Default.ZonesFontColor);
 
 								var typeface = new System.Windows.Media.Typeface(new System.Windows.Media.FontFamily("Segoe"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
-								var formattedTextRight = new FormattedText(finalText, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeface, fontEmAndLineHeight, brushForeground, VisualTreeHelper.GetDpi(new TextBlock()).PixelsPerDip);
-								formattedTextRight.TextAlignment = TextAlignment.Left;
-								formattedTextRight.LineHeight = fontSizePoints;
+								var formattedTextCaptions = new FormattedText(finalText, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeface, fontEmAndLineHeight, brushForeground, VisualTreeHelper.GetDpi(new TextBlock()).PixelsPerDip);
+								formattedTextCaptions.TextAlignment = TextAlignment.Left;
+								formattedTextCaptions.LineHeight = fontSizePoints;
 
-								var formattedTextLeft = new FormattedText(m_dictZonesStatisticText[zone.Key], CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeface, fontEmAndLineHeight, brushForeground, VisualTreeHelper.GetDpi(new TextBlock()).PixelsPerDip);
-								formattedTextLeft.TextAlignment = TextAlignment.Right;
-								formattedTextLeft.LineHeight = fontSizePoints;
+								var formattedTextValues = new FormattedText(m_dictZonesStatisticText[zone.Key], CultureInfo.InvariantCulture, FlowDirection.LeftToRight, typeface, fontEmAndLineHeight, brushForeground, VisualTreeHelper.GetDpi(new TextBlock()).PixelsPerDip);
+								formattedTextValues.TextAlignment = TextAlignment.Right;
+								formattedTextValues.LineHeight = fontSizePoints;
 
-								double maxTextHeight = Math.Max(formattedTextRight.Height, formattedTextLeft.Height);
-								double textWidth = formattedTextRight.Width + formattedTextLeft.Width;
-								// The text block is centred vertically on the origin. The value
-								// column starts right of the origin by half the combined width,
+								double maxTextHeight = Math.Max(formattedTextCaptions.Height, formattedTextValues.Height);
+								double textWidth = formattedTextCaptions.Width + formattedTextValues.Width;
+								// The text block is centred vertically on the origin. The right-aligned
+								// value column ends right of the origin by half the combined width,
 								// while the caption column starts the same distance to the left.
-								var leftStart = new System.Windows.Point(textOriginSensorCoordinate.X + (textWidth) / 2, textOriginSensorCoordinate.Y - (maxTextHeight / 2));
+								var valuesOrigin = new System.Windows.Point(textOriginSensorCoordinate.X + (textWidth) / 2, textOriginSensorCoordinate.Y - (maxTextHeight / 2));
 
 								if (useBorderedZonesFont)
 								{
-									var geometryLeft = formattedTextLeft.BuildGeometry(leftStart);
+									var geometryValues = formattedTextValues.BuildGeometry(valuesOrigin);
 									var border = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Black, 0.7);
-									drawingContext.DrawGeometry(brushForeground, border, geometryLeft);
+									drawingContext.DrawGeometry(brushForeground, border, geometryValues);
 								}
 								else
 								{
-									drawingContext.DrawText(formattedTextLeft, leftStart);
+									drawingContext.DrawText(formattedTextValues, valuesOrigin);
 								}
-								var rightStart = new System.Windows.Point(textOriginSensorCoordinate.X - (textWidth) / 2, textOriginSensorCoordinate.Y - (maxTextHeight / 2));
+								var captionsOrigin = new System.Windows.Point(textOriginSensorCoordinate.X - (textWidth) / 2, textOriginSensorCoordinate.Y - (maxTextHeight / 2));
 								if (useBorderedZonesFont)
 								{
-									var geometryRight = formattedTextRight.BuildGeometry(rightStart);
+									var geometryCaptions = formattedTextCaptions.BuildGeometry(captionsOrigin);
 									var border = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Black, 0.7);
-									drawingContext.DrawGeometry(brushForeground, border, geometryRight);
+									drawingContext.DrawGeometry(brushForeground, border, geometryCaptions);
 								}
 								else
 								{
-									drawingContext.DrawText(formattedTextRight, rightStart);
+									drawingContext.DrawText(formattedTextCaptions, captionsOrigin);
 								}
 							}
 						}
@@ -872,7 +871,7 @@ namespace MeasuringComponents
 			catch (Exception ex)
 			{
 				// On failure, both out values stay empty strings.
-				Logger.LogException("GetMaxPressureZone(...) failed!", ex);
+				Logger.LogException("GetPressurePointsZoneIds(...) failed!", ex);
 			}
 		}
 		#endregion
